@@ -10,7 +10,6 @@ using Dordenor.Sdk.Log;
 using Android.OS;
 using Belberel.Sdk.Lib.Droid.Infrastructure;
 using Android.Runtime;
-using Dordenor.Sdk.Infrastructure.Extensions;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Mediacodec;
 using Java.IO;
