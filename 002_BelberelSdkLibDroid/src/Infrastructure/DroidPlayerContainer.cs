@@ -56,8 +56,8 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
         #region implemented methods
 
         /// <summary>
-        /// The stored field is never assigned here, so this returns whatever a subclass sets, or
-        /// null.
+        /// The transform that SetTransform or AnimateTransformAsync last applied, or null before
+        /// either.
         /// </summary>
         public PlayerTransform GetTransform() => playerTransform;
 
@@ -68,6 +68,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             frameLayout.ScaleX = (float)playerTransform.ScaleX;
             frameLayout.ScaleY = (float)playerTransform.ScaleY;
             frameLayout.Rotation = (float)playerTransform.Rotation;
+            this.playerTransform = playerTransform;
         }
 
         public async Task AnimateTransformAsync(PlayerTransform transform, double duration)
@@ -84,6 +85,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             animator.SetDuration((long)(1000 * duration));
 
             await animator.StartAsync();
+            playerTransform = transform;
 
             // Listeners are cleared and the animator disposed only after it finishes, so a caller
             // awaiting this sees the end state applied.

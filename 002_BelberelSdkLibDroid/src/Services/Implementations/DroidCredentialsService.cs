@@ -42,7 +42,7 @@ namespace Belberel.Sdk.Lib.Droid.Services.Implementations
         #region constructor
         public DroidCredentialsService(AppSettings appSettings)
         {
-            appName = appSettings.AppName + appSettings.Environment != "prod" ? string.Empty : "-" + appSettings.Environment;
+            appName = appSettings.AppName + (appSettings.Environment != "prod" ? string.Empty : "-" + appSettings.Environment);
         }
         #endregion
 
