@@ -46,35 +46,20 @@ namespace Android.Media
 
     public class AudioAttributes : Java.Lang.Object
     {
-        public AudioUsageKind Usage { get; private set; }
-        public AudioContentType ContentType { get; private set; }
-
         public class Builder : Java.Lang.Object
         {
-            private readonly AudioAttributes attributes = new AudioAttributes();
-
-            public Builder SetUsage(AudioUsageKind usage)
-            {
-                attributes.Usage = usage;
-                return this;
-            }
-
-            public Builder SetContentType(AudioContentType contentType)
-            {
-                attributes.ContentType = contentType;
-                return this;
-            }
-
-            public AudioAttributes Build() => attributes;
+            public Builder SetUsage(AudioUsageKind usage) => this;
+            public Builder SetContentType(AudioContentType contentType) => this;
+            public AudioAttributes Build() => new AudioAttributes();
         }
     }
 
+    /// <summary>
+    /// A request for audio focus, of which the device here reads the gain and the listener.
+    /// </summary>
     public class AudioFocusRequestClass : Java.Lang.Object
     {
         public AudioFocus FocusGain { get; private set; }
-        public AudioAttributes AudioAttributes { get; private set; }
-        public bool AcceptsDelayedFocusGain { get; private set; }
-        public bool WillPauseWhenDucked { get; private set; }
         public AudioManager.IOnAudioFocusChangeListener Listener { get; private set; }
 
         public class Builder : Java.Lang.Object
@@ -83,23 +68,9 @@ namespace Android.Media
 
             public Builder(AudioFocus focusGain) => request.FocusGain = focusGain;
 
-            public Builder SetAudioAttributes(AudioAttributes attributes)
-            {
-                request.AudioAttributes = attributes;
-                return this;
-            }
-
-            public Builder SetAcceptsDelayedFocusGain(bool accepts)
-            {
-                request.AcceptsDelayedFocusGain = accepts;
-                return this;
-            }
-
-            public Builder SetWillPauseWhenDucked(bool pauses)
-            {
-                request.WillPauseWhenDucked = pauses;
-                return this;
-            }
+            public Builder SetAudioAttributes(AudioAttributes attributes) => this;
+            public Builder SetAcceptsDelayedFocusGain(bool accepts) => this;
+            public Builder SetWillPauseWhenDucked(bool pauses) => this;
 
             public Builder SetOnAudioFocusChangeListener(AudioManager.IOnAudioFocusChangeListener listener)
             {
