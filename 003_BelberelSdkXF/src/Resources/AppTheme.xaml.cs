@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Belberel.Sdk.XF.Resources
 {
-	[XamlFilePath("Resources\\AppTheme.xaml")]
 	public partial class AppTheme : ResourceDictionary
 	{
 		public AppTheme (IDictionary<string, object> theme)
