@@ -24,6 +24,7 @@ using Dordenor.Sdk.Services;
 using Dordenor.Sdk.XF.Services;
 using Dordenor.Video.Contracts;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
 namespace Cydenia.Mobile.Droid
@@ -55,8 +56,9 @@ namespace Cydenia.Mobile.Droid
             string url = Intent.Data?.ToString();
             var playerContainer = new ContentView { HorizontalOptions = LayoutOptions.Fill };
             var page = new ContentPage { Content = new StackLayout { Children = { playerContainer, new MetadataRow { Description = url } } } };
-            NameScope.SetNameScope(page, new NameScope());
-            page.RegisterName(PlayerLayerName.ContainerLayer, playerContainer);
+            INameScope names = new NameScope();
+            NameScope.SetNameScope(page, names);
+            names.RegisterName(PlayerLayerName.ContainerLayer, playerContainer);
             LoadApplication(new Xamarin.Forms.Application
             {
                 Resources = new AppTheme(new Dictionary<string, object> { ["PrimaryColor"] = Color.FromHex("#0A84FF") }),
@@ -91,7 +93,7 @@ namespace Cydenia.Mobile.Droid
             builder.RegisterInstance(new ConfigurationContainer<BelberelSdkConfiguration>(new BelberelSdkConfiguration())).As<IConfigurationContainer<BelberelSdkConfiguration>>();
             builder.RegisterInstance(new ScreenDimensionsManager(screenWidth, screenHeight)).As<IScreenDimensionsManager>();
             builder.RegisterInstance(new NavigationService()).As<INavigationService>();
-            builder.RegisterInstance(new DeviceXFMeasurementsProvider(screenWidth, screenHeight)).As<IDeviceXFMeasurementsProvider>();
+            builder.RegisterInstance(new DeviceXFMeasurementsProvider(new Size(screenWidth, screenHeight), new Size(screenWidth, screenHeight))).As<IDeviceXFMeasurementsProvider>();
 
             // The SDK
             builder.RegisterType<DroidPlayerLogic>().As<IPlayerLogic>().SingleInstance();

@@ -34,12 +34,8 @@ namespace Xamarin.Forms
         private class AndroidPlatformServices : IPlatformServices
         {
             private static readonly HttpClient Http = new HttpClient();
-            private volatile Thread mainThread;
 
-            // Learns which thread is the main one from the main looper itself.
-            public AndroidPlatformServices() => BeginInvokeOnMainThread(() => mainThread = Thread.CurrentThread);
-
-            public bool IsInvokeRequired => Thread.CurrentThread != mainThread;
+            public bool IsInvokeRequired => !Looper.MainLooper.IsCurrentThread;
 
             // The stand-in device has no night mode.
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
