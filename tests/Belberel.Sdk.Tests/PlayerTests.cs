@@ -254,7 +254,19 @@ namespace Belberel.Sdk.Tests
             var error = rec.Errors.Single();
             Assert.Equal((404, "Not found (-404)"), (error.Code, error.Message));
 
+            // Resumed after the live window has moved past it, the player is rebuilt.
             var logic = NewLogic();
+            await logic.PlayAsync(U("live.mpd"), StreamType.Dash, null);
+            await Until(() => rec.States.Contains(PlayerState.Playing));
+            logic.Pause();
+            var behind = rec.Exo;
+            await Task.Delay(1300);
+            logic.Resume();
+            await Until(() => rec.Exo != behind && rec.States.Count(s => s == PlayerState.Playing) == 2);
+            Assert.Empty(rec.Errors);
+            await logic.StopAsync();
+
+            logic = NewLogic();
             logic.PlaybackData = new PlaybackData { IsPlaylistModeEnabled = true, DefaultPlaybackItem = new PlaybackItem { StreamUrl = U("vod.mpd") } };
             await logic.PlayAsync(U("bad.mpd"), StreamType.Dash, null);
             await Until(() => rec.States.Contains(PlayerState.Ended));

@@ -90,6 +90,7 @@ namespace Com.Google.Android.Exoplayer2
         private readonly List<IPlayerEventListener> listeners = new List<IPlayerEventListener>();
         private readonly List<IMetadataOutput> metadataOutputs = new List<IMetadataOutput>();
         private readonly Stopwatch clock = new Stopwatch();
+        private readonly Stopwatch liveEdge = new Stopwatch();
         private readonly Timer endTimer;
         private IAudioRendererEventListener audioDebugListener;
         private IVideoRendererEventListener videoDebugListener;
@@ -147,6 +148,12 @@ namespace Com.Google.Android.Exoplayer2
             get => playWhenReady;
             set
             {
+                if (value && state == Player.StateReady && IsBehindLiveWindow())
+                {
+                    Fail(new BehindLiveWindowException());
+                    return;
+                }
+
                 playWhenReady = value;
                 UpdateClock();
                 if (state == Player.StateReady)
@@ -227,18 +234,14 @@ namespace Com.Google.Android.Exoplayer2
                         {
                             manifest = prepared.Manifest as DashManifest;
                             trackGroups = prepared.Groups;
+                            liveEdge.Restart();
                             SelectTracks();
                             SetState(Player.StateReady);
                         });
                     }
                     catch (Exception e)
                     {
-                        var cause = e as Java.Lang.Throwable ?? new Java.Lang.RuntimeException(e.Message);
-                        handler.Post(() =>
-                        {
-                            Notify(l => l.OnPlayerError(new ExoPlaybackException(cause)));
-                            SetState(Player.StateIdle);
-                        });
+                        handler.Post(() => Fail(e as Java.Lang.Throwable ?? new Java.Lang.RuntimeException(e.Message)));
                     }
                 });
             });
@@ -250,6 +253,19 @@ namespace Com.Google.Android.Exoplayer2
             endTimer.Dispose();
             clock.Stop();
         }
+
+        private void Fail(Java.Lang.Throwable cause)
+        {
+            Notify(l => l.OnPlayerError(new ExoPlaybackException(cause)));
+            SetState(Player.StateIdle);
+        }
+
+        /// <summary>
+        /// A live position that the live edge, moving with the clock since the load, has left
+        /// further behind than the manifest's time shift buffer.
+        /// </summary>
+        private bool IsBehindLiveWindow() =>
+            manifest.Dynamic && manifest.TimeShiftBufferDepthMs != C.TimeUnset && liveEdge.ElapsedMilliseconds - CurrentPosition > manifest.TimeShiftBufferDepthMs;
 
         private void SelectTracks()
         {

@@ -196,6 +196,7 @@ namespace Com.Google.Android.Exoplayer2.Source.Dash.Manifest
         public long DurationMs { get; private set; }
         public long MinBufferTimeMs { get; private set; }
         public long SuggestedPresentationDelayMs { get; private set; }
+        public long TimeShiftBufferDepthMs { get; private set; }
         internal List<TrackGroup> Groups { get; } = new List<TrackGroup>();
 
         /// <summary>
@@ -229,6 +230,7 @@ namespace Com.Google.Android.Exoplayer2.Source.Dash.Manifest
                 DurationMs = Milliseconds("mediaPresentationDuration"),
                 MinBufferTimeMs = Milliseconds("minBufferTime"),
                 SuggestedPresentationDelayMs = Milliseconds("suggestedPresentationDelay"),
+                TimeShiftBufferDepthMs = Milliseconds("timeShiftBufferDepth"),
             };
             foreach (var set in mpd.Descendants().Where(e => e.Name.LocalName == "AdaptationSet"))
             {
