@@ -79,7 +79,10 @@ namespace Android.App
         public Application() { }
         public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
 
-        public static new Context Context { get; internal set; }
+        /// <summary>
+        /// The running application, which the launcher sets; a test may set it.
+        /// </summary>
+        public static Context Context { get; set; }
 
         public virtual void OnCreate() { }
     }

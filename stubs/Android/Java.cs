@@ -40,9 +40,15 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable() { }
-        public Throwable(string message, Throwable cause = null) : base(message, cause) { }
+        private readonly string message;
 
+        public Throwable() { }
+        public Throwable(string message, Throwable cause = null) : base(message, cause) => this.message = message;
+
+        /// <summary>
+        /// As in Mono.Android, null when the exception was given no message.
+        /// </summary>
+        public override string Message => message;
         public Throwable Cause => InnerException as Throwable;
         public string LocalizedMessage => Message;
     }
