@@ -122,15 +122,10 @@ public class AndroidJobsTests : IDisposable
         Assert.False(first.DoesCredentialsExist());
     }
 
-    class CastingApp : Application, IChromecastApp
-    {
-        public string CastAppId => "CC1AD845";
-    }
-
     [Fact]
     public void J8_GiveCastOptions()
     {
-        Application.Context = new CastingApp();
+        Application.Context = new Cydenia.Mobile.Droid.MainApplication();
         var options = CastContext.GetSharedInstance(new Activity()).CastOptions;
         Assert.Equal(("CC1AD845", true, true), (options.ReceiverApplicationId, options.ResumeSavedSession, options.EnableReconnectionService));
 
