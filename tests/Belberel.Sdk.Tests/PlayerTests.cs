@@ -253,6 +253,9 @@ namespace Belberel.Sdk.Tests
             await Until(() => !rec.Errors.IsEmpty);
             var error = rec.Errors.Single();
             Assert.Equal((404, "Not found (-404)"), (error.Code, error.Message));
+            await NewLogic().PlayAsync("http://127.0.0.1:1/closed.mpd", StreamType.Dash, null);
+            await Until(() => !rec.Errors.IsEmpty);
+            Assert.Equal(198, rec.Errors.Single().Code);
 
             // Resumed after the live window has moved past it, the player is rebuilt.
             var logic = NewLogic();
