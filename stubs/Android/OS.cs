@@ -78,6 +78,24 @@ namespace Android.OS
         }
     }
 
+    internal static class HandlerExtensions
+    {
+        /// <summary>
+        /// Runs the action through the handler, or at once where there is none.
+        /// </summary>
+        internal static void PostOrRun(this Handler handler, Action action)
+        {
+            if (handler == null)
+            {
+                action();
+            }
+            else
+            {
+                handler.Post(action);
+            }
+        }
+    }
+
     public class Handler : Java.Lang.Object
     {
         private readonly Looper looper;

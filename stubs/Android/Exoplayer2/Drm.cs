@@ -98,24 +98,12 @@ namespace Com.Google.Android.Exoplayer2.Drm
             try
             {
                 callback.ExecuteKeyRequest(uuid, mediaDrm.GetKeyRequest(initData));
-                Notify(() => eventListener?.OnDrmKeysLoaded());
+                eventHandler.PostOrRun(() => eventListener?.OnDrmKeysLoaded());
             }
             catch (Java.Lang.Exception e)
             {
-                Notify(() => eventListener?.OnDrmSessionManagerError(e));
+                eventHandler.PostOrRun(() => eventListener?.OnDrmSessionManagerError(e));
                 throw;
-            }
-        }
-
-        private void Notify(System.Action action)
-        {
-            if (eventHandler == null)
-            {
-                action();
-            }
-            else
-            {
-                eventHandler.Post(action);
             }
         }
     }

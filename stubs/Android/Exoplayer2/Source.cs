@@ -162,25 +162,13 @@ namespace Com.Google.Android.Exoplayer2.Source.Dash
             {
                 var data = manifestDataSourceFactory.CreateDataSource().Load(dataSpec);
                 var manifest = DashManifest.Parse(data);
-                Notify(() => eventListener?.OnLoadCompleted(dataSpec, data.Length));
+                eventHandler.PostOrRun(() => eventListener?.OnLoadCompleted(dataSpec, data.Length));
                 return new PreparedSource(manifest.Groups, manifest);
             }
             catch (Java.IO.IOException e)
             {
-                Notify(() => eventListener?.OnLoadError(dataSpec, e));
+                eventHandler.PostOrRun(() => eventListener?.OnLoadError(dataSpec, e));
                 throw;
-            }
-        }
-
-        private void Notify(Action action)
-        {
-            if (eventHandler == null)
-            {
-                action();
-            }
-            else
-            {
-                eventHandler.Post(action);
             }
         }
     }
