@@ -78,8 +78,6 @@ namespace Com.Google.Android.Exoplayer2.Source
         public int Length => groups.Length;
 
         public TrackGroup Get(int index) => groups[index];
-
-        public int IndexOf(TrackGroup group) => Array.IndexOf(groups, group);
     }
 
     public class SingleSampleMediaSource : Java.Lang.Object, IMediaSource
