@@ -249,6 +249,10 @@ namespace Belberel.Sdk.Tests
         [Fact]
         public async Task J5_RecoverFromErrors()
         {
+            // A blank URL reaches the player's own check: the player is built, with nothing to play.
+            await NewLogic().PlayAsync("   ", StreamType.Dash, null);
+            await Drain();
+            Assert.True(rec.Player != null && rec.States.IsEmpty && rec.Errors.IsEmpty);
             await NewLogic().PlayAsync(U("missing.mpd"), StreamType.Dash, null);
             await Until(() => !rec.Errors.IsEmpty);
             var error = rec.Errors.Single();

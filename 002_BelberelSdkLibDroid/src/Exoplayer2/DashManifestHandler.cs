@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using System.Xml;
 using System.Xml.Linq;
 using Android.Runtime;
 using Dordenor.Sdk.Log;
@@ -34,7 +33,7 @@ namespace Belberel.Sdk.Lib.Droid.Exoplayer2
                 string manifest = await httpClient.GetStringAsync(url);
                 IsLive = (string)XElement.Parse(manifest).Attribute("type") == "dynamic";
             }
-            catch (Exception e) when (e is HttpRequestException || e is XmlException || e is TaskCanceledException || e is UriFormatException)
+            catch (Exception e)
             {
                 IsLive = false;
                 Logger.Info($"DASH manifest {url} not loaded: {e.Message}");
