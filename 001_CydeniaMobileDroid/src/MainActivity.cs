@@ -47,8 +47,8 @@ namespace Cydenia.Mobile.Droid
             Forms.Init(this, savedInstanceState);
 
             var displayMetrics = Android.Content.Res.Resources.System.DisplayMetrics;
-            double screenWidth = displayMetrics.WidthPixels / displayMetrics.Density;
-            double screenHeight = displayMetrics.HeightPixels / displayMetrics.Density;
+            double screenWidth = (double)displayMetrics.WidthPixels / displayMetrics.Density;
+            double screenHeight = (double)displayMetrics.HeightPixels / displayMetrics.Density;
             AppContainer.Container = BuildContainer(screenWidth, screenHeight);
 
             Logger.Info($"Cast receiver: {CastContext.GetSharedInstance(this).CastOptions?.ReceiverApplicationId}");

@@ -144,7 +144,7 @@ namespace Xamarin.Forms.Platform.Android
 
             EnablePlatform(application.MainPage);
             var metrics = global::Android.Content.Res.Resources.System.DisplayMetrics;
-            application.MainPage.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
+            application.MainPage.Layout(new Rectangle(0, 0, (double)metrics.WidthPixels / metrics.Density, (double)metrics.HeightPixels / metrics.Density));
         }
 
         // Xamarin.Forms lays out only the elements that the platform has given a native view.
