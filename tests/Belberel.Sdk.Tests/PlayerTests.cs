@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Android.Media;
@@ -271,6 +272,8 @@ namespace Belberel.Sdk.Tests
             logic.Resume();
             await Until(() => rec.Exo != behind && rec.States.Count(s => s == PlayerState.Playing) == 2);
             Assert.Empty(rec.Errors);
+            // The failed player is released, not left running beside the new one.
+            Assert.True((bool)typeof(SimpleExoPlayer).GetField("released", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(behind));
             await logic.StopAsync();
 
             logic = NewLogic();

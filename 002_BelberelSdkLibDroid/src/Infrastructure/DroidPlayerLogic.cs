@@ -186,9 +186,13 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                 return;
             }
 
-            // The volume is saved so that Unmute can restore it. Unmute does nothing until Mute
-            // has stored a value.
-            volmueBeforeMute = player.Volume;
+            // The volume is saved so that Unmute can restore it, but not while muted, so a second
+            // Mute keeps it. Unmute does nothing until Mute has stored a value.
+            if (player.Volume > 0)
+            {
+                volmueBeforeMute = player.Volume;
+            }
+
             player.Volume = 0;
         }
 
@@ -290,7 +294,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
 
             // PlayWhenReady is changed on the UI thread. The change arrives later through
             // OnPlayerStateChanged.
-            CrossCurrentActivity.Current.Activity.RunOnUiThread(() => { player.PlayWhenReady = false; });
+            CrossCurrentActivity.Current.Activity.RunOnUiThread(() => { if (player != null) { player.PlayWhenReady = false; } });
         }
 
         public void Resume()
@@ -300,7 +304,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                 return;
             }
 
-            CrossCurrentActivity.Current.Activity.RunOnUiThread(() => { player.PlayWhenReady = true; });
+            CrossCurrentActivity.Current.Activity.RunOnUiThread(() => { if (player != null) { player.PlayWhenReady = true; } });
         }
 
         public void SelectAudioTrack(int index)
@@ -524,11 +528,13 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                 return;
             }
 
-            // Dropping the reference makes InitializePlayer build a fresh player instead of
-            // reusing this one. An unsupported DRM scheme also discards the resume position, so
-            // playback restarts from the beginning.
+            // The failed player is released and dropped, so InitializePlayer builds a fresh one
+            // instead of reusing it. An unsupported DRM scheme also discards the resume position,
+            // so playback restarts from the beginning.
             if (playerError.ShouldReinitializePlayback)
             {
+                player?.RemoveListener(this);
+                player?.Release();
                 player = null;
                 if (playerError.Code == IPlayerErrorCode.DrmSchemeUnsupported)
                 {

@@ -48,10 +48,10 @@ namespace Belberel.Sdk.Lib.Droid.PlayerStatesConfigurations
                 DeviceHasNotch = realDeviceMeasurements.DeviceHasNotch
             };
 
-            // Fits a 16:9 stream into the rotated screen: Width/Height of the portrait screen are
-            // compared against 16/9, and the other side is derived from the fixed one, then
-            // rounded up.
-            if (deviceProportions > fullscreenProportions)
+            // Fits a 16:9 stream into the rotated screen: a screen whose Width/Height is above 9/16
+            // is narrower than 16:9 once rotated, so the width is kept; otherwise the height is.
+            // The other side is derived from the fixed one, then rounded up.
+            if (deviceProportions > 1 / fullscreenProportions)
             {
                 streamMeasurements.Height = streamMeasurements.Width / fullscreenProportions;
             }
