@@ -25,12 +25,12 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             // supplies the receiver app id.
             CastOptions castOptions = null;
 
-            if (appContext is IChromecastApp cromecastApp)
+            if (appContext is IChromecastApp chromecastApp)
             {
                 castOptions = new CastOptions.Builder()
                .SetResumeSavedSession(true)
                .SetEnableReconnectionService(true)
-               .SetReceiverApplicationId(cromecastApp.CastAppId)
+               .SetReceiverApplicationId(chromecastApp.CastAppId)
                .Build();
             }
             return castOptions;

@@ -62,7 +62,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
         private bool shouldAutoPlay;
         private int resumeWindow;
         private long resumePosition;
-        private float? volmueBeforeMute;
+        private float? volumeBeforeMute;
 
         private string videoUrl;
         private string customData;
@@ -190,7 +190,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             // Mute keeps it. Unmute does nothing until Mute has stored a value.
             if (player.Volume > 0)
             {
-                volmueBeforeMute = player.Volume;
+                volumeBeforeMute = player.Volume;
             }
 
             player.Volume = 0;
@@ -198,12 +198,12 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
 
         public void Unmute()
         {
-            if (player == null || !volmueBeforeMute.HasValue)
+            if (player == null || !volumeBeforeMute.HasValue)
             {
                 return;
             }
 
-            player.Volume = volmueBeforeMute.Value;
+            player.Volume = volumeBeforeMute.Value;
         }
 
         public long GetProgress()
@@ -474,11 +474,11 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
         {
         }
 
-        public void OnShuffleModeEnabledChanged(bool p0)
+        public void OnShuffleModeEnabledChanged(bool shuffleModeEnabled)
         {
         }
 
-        public void OnTimelineChanged(Timeline p0, Java.Lang.Object p1, int p2)
+        public void OnTimelineChanged(Timeline timeline, Java.Lang.Object manifest, int reason)
         {
         }
 
@@ -670,7 +670,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             }
 
             var mediaSource = mediaSources.Length == 1 ? mediaSources[0] : new ConcatenatingMediaSource(mediaSources);
-            var isPlayerRealDestroyed = false;
+            var seekedToInitialPosition = false;
 
             // The initial position is applied only once. It is zeroed so that a later
             // reinitialization after sleep or error does not jump back to it. The flag records
@@ -679,7 +679,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             {
                 player.SeekTo(initialPlayerPosition);
                 initialPlayerPosition = 0;
-                isPlayerRealDestroyed = true;
+                seekedToInitialPosition = true;
             }
 
             // For live streams, the resume position is moved back by the wall-clock time spent
@@ -706,7 +706,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             // Prepare resets the position only when no seek was made just before. After a resume
             // or initial-position seek, passing true would throw that seek away and start from the
             // default position. The state is never reset, which keeps the playlist item.
-            player.Prepare(mediaSource, !(haveResumePosition || isPlayerRealDestroyed), false);
+            player.Prepare(mediaSource, !(haveResumePosition || seekedToInitialPosition), false);
             inErrorState = false;
         }
 
@@ -780,15 +780,15 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                         // Slot 0 holds the DASH source, and each external subtitle follows as a
                         // side-loaded SubRip track. The display name is passed in the language
                         // position of the text format.
-                        var arr = new IMediaSource[subtitlesInfo.Count + 1];
-                        arr[0] = dashMediaSource;
-                        foreach (var sub in subtitlesInfo)
+                        var mergedSources = new IMediaSource[subtitlesInfo.Count + 1];
+                        mergedSources[0] = dashMediaSource;
+                        foreach (var subtitle in subtitlesInfo)
                         {
-                            arr[count] = new SingleSampleMediaSource(Android.Net.Uri.Parse(sub.Item1), mediaDataSourceFactory, Com.Google.Android.Exoplayer2.Format.CreateTextSampleFormat(null, MimeTypes.ApplicationSubrip, 0, sub.Item2), C.TimeUnset);
+                            mergedSources[count] = new SingleSampleMediaSource(Android.Net.Uri.Parse(subtitle.Item1), mediaDataSourceFactory, Com.Google.Android.Exoplayer2.Format.CreateTextSampleFormat(null, MimeTypes.ApplicationSubrip, 0, subtitle.Item2), C.TimeUnset);
                             count++;
                         }
 
-                        return new MergingMediaSource(arr);
+                        return new MergingMediaSource(mergedSources);
                     }
 
                     return dashMediaSource;

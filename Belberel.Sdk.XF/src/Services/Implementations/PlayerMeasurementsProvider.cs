@@ -103,9 +103,9 @@ namespace Belberel.Sdk.XF.Services.Implementations
             // view is left as it is.
             if (originalContainerMeasurements.ContainsKey(containerName))
             {
-                var position = originalContainerMeasurements[containerName];
-                container.WidthRequest = position.Width;
-                container.HeightRequest = position.Height;
+                var originalMeasurements = originalContainerMeasurements[containerName];
+                container.WidthRequest = originalMeasurements.Width;
+                container.HeightRequest = originalMeasurements.Height;
             }
         }
     }
