@@ -108,7 +108,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             this.errorParser = errorParser;
             this.exoPlayerViewProvider = exoPlayerViewProvider;
             this.onAudioFocusChangeListener = onAudioFocusChangeListener;
-            dataSourceFactoryUtil = new DataSourceFactoryUtil((appSettings.AppName ?? string.Empty), ((ContextWrapper)CrossCurrentActivity.Current.Activity).BaseContext);
+            dataSourceFactoryUtil = new DataSourceFactoryUtil(appSettings.AppName ?? string.Empty, CrossCurrentActivity.Current.Activity.BaseContext);
             shouldAutoPlay = true;
             ClearResumePosition();
             mediaDataSourceFactory = BuildDataSourceFactory(true);
@@ -150,7 +150,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
         public void Seek(long time)
         {
             // Seconds from the caller are turned into the milliseconds that ExoPlayer expects.
-            player?.SeekTo(System.Convert.ToInt64(time) * 1000);
+            player?.SeekTo(time * 1000);
         }
 
         public async Task DestroyAsync()
@@ -333,8 +333,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             // When no entry is a subtitle with a URL, the previously stored list stays in place.
             if (externalSubtitles != null && externalSubtitles.Any())
             {
-                var subtitles = externalSubtitles.Select(t => new Tuple<string, string>(t.Url, t.DisplayName)).ToList();
-                subtitlesInfo = subtitles;
+                subtitlesInfo = externalSubtitles.Select(t => new Tuple<string, string>(t.Url, t.DisplayName)).ToList();
             }
         }
 
@@ -568,7 +567,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                 // The DRM session manager has to exist before the renderers factory that takes it.
                 // A null value means the renderers get no DRM session manager.
                 IDrmSessionManager drmSessionManager = SetDrmSessionManager();
-                DefaultRenderersFactory renderersFactory = new DefaultRenderersFactory(((ContextWrapper)CrossCurrentActivity.Current.Activity).BaseContext, drmSessionManager, DefaultRenderersFactory.ExtensionRendererModeOff);
+                DefaultRenderersFactory renderersFactory = new DefaultRenderersFactory(CrossCurrentActivity.Current.Activity.BaseContext, drmSessionManager, DefaultRenderersFactory.ExtensionRendererModeOff);
                 player = ExoPlayerFactory.NewSimpleInstance(renderersFactory, trackSelector);
 
                 player.AddListener(this);
@@ -631,7 +630,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
 
             // API 26 and later use AudioFocusRequest, which allows delayed gain. Older versions
             // use the stream-based overload.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 AudioAttributes playbackAttributes = new AudioAttributes.Builder()
                     .SetUsage(AudioUsageKind.Media)
@@ -689,8 +688,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
             {
                 if (timeWhenPaused != default(DateTimeOffset))
                 {
-                    var delayDif = (DateTimeOffset.Now - timeWhenPaused).TotalMilliseconds;
-                    resumePosition -= (long)delayDif;
+                    resumePosition -= (long)(DateTimeOffset.Now - timeWhenPaused).TotalMilliseconds;
                     timeWhenPaused = default(DateTimeOffset);
                 }
             }
@@ -744,7 +742,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
         {
             // MediaDrm needs API 18. Below that, null is returned and no DRM session manager is
             // used.
-            if ((int)Build.VERSION.SdkInt < 18)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr2)
             {
                 return null;
             }
@@ -848,7 +846,7 @@ namespace Belberel.Sdk.Lib.Droid.Infrastructure
                 return;
             }
 
-            trackSelector.SetTunnelingAudioSessionId(C.GenerateAudioSessionIdV21(((ContextWrapper)CrossCurrentActivity.Current.Activity).BaseContext));
+            trackSelector.SetTunnelingAudioSessionId(C.GenerateAudioSessionIdV21(CrossCurrentActivity.Current.Activity.BaseContext));
         }
 
         private IDataSourceFactory BuildDataSourceFactory(bool useBandwidthMeter)

@@ -161,7 +161,7 @@ namespace Belberel.Sdk.Lib.Droid.Services.Implementations
             }
             else if (e.Cause is Java.Lang.IllegalStateException)
             {
-                if ((e.Cause as Java.Lang.IllegalStateException).Message != null)
+                if (e.Cause.Message != null)
                 {
                     errorCode = 151;
                 }
@@ -213,7 +213,7 @@ namespace Belberel.Sdk.Lib.Droid.Services.Implementations
             }
             else if (unsupportedDrmException.Reason == UnsupportedDrmException.ReasonUnsupportedScheme)
             {
-                return 166;
+                return IPlayerErrorCode.DrmSchemeUnsupported;
             }
             else
             {
